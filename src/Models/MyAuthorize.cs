@@ -1,0 +1,47 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Web.Mvc;
+
+namespace sign_load.Models
+{
+    public class MyAuthorize : AuthorizeAttribute
+    {
+        protected override bool AuthorizeCore(System.Web.HttpContextBase httpContext)
+        {
+            System.Collections.Hashtable k = (System.Collections.Hashtable)httpContext.Application["Online"];
+            if (k != null)
+            {
+                System.Collections.IDictionaryEnumerator myEnumerator = k.GetEnumerator();
+                string userId = string.Empty;
+                if (k.Count > 0)
+                {
+                    while (myEnumerator.MoveNext())
+                    {
+                        if (k.Contains(httpContext.Session.SessionID))
+                        {
+                            if (myEnumerator.Key != null && myEnumerator.Key.ToString().Equals(httpContext.Session.SessionID))
+                            {
+                                if (myEnumerator.Value != null && "XXXXXX".Equals(myEnumerator.Value.ToString()))
+                                {
+                                    k.Remove(httpContext.Session.SessionID);      //清除Session                                              
+                                    httpContext.Application.Lock();
+                                    httpContext.Application["online"] = k;
+                                    httpContext.Response.Write("<script>alert('你的帐号在别处登录，你被强迫下线！');location.href='/Load';</script>");
+                                    return false;
+                                }
+                            }
+                        }
+                        else
+                        {
+                            return false;
+                        }
+                    }
+                    return true;
+                }
+                return false;
+            }
+            return false;
+        }
+    }
+}
