@@ -1,0 +1,1 @@
+<%@ Application Inherits="sign_load.MvcApplication" Language="C#" %>
