@@ -27,6 +27,7 @@ namespace sign_load.Models
                                     k.Remove(httpContext.Session.SessionID);      //清除Session                                              
                                     httpContext.Application.Lock();
                                     httpContext.Application["online"] = k;
+                                    httpContext.Application.UnLock();
                                     httpContext.Response.Write("<script>alert('你的帐号在别处登录，你被强迫下线！');location.href='/Load';</script>");
                                     return false;
                                 }
