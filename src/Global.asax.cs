@@ -41,14 +41,14 @@ namespace sign_load
 
         protected void Session_End(Object sender, EventArgs e)//当Session对象失效时触发
         {
+            Application.Lock();
             System.Collections.Hashtable onlineList = (System.Collections.Hashtable)Application["Online"];
-            if (onlineList[Session.SessionID] != null)  //在这里取得的Session.SessionID一定要与在global.asax中取得的一致         
+            if (onlineList != null && onlineList[Session.SessionID] != null)  //在这里取得的Session.SessionID一定要与在global.asax中取得的一致         
             {
                 onlineList.Remove(Session.SessionID);   //清除Session                                     
-                Application.Lock();
                 Application["Online"] = onlineList;
-                Application.UnLock();
             }
+            Application.UnLock();
         }
 
     }

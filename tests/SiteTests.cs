@@ -83,6 +83,22 @@ namespace sign_load.Tests
         }
 
         [Fact]
+        public async Task BrowsersSigningInAtOnceAllGetIn()
+        {
+            ServicePointManager.DefaultConnectionLimit = 200;
+            for (int round = 0; round < 5; round++)
+            {
+                var browsers = new List<Task<HttpStatusCode>>();
+                for (int i = 0; i < 200; i++)
+                {
+                    var browser = Site.Browser();
+                    browsers.Add(SignIn(browser, "hal" + round + "-" + i).ContinueWith(signIn => Index(browser)).Unwrap());
+                }
+                Assert.All(await Task.WhenAll(browsers), status => Assert.Equal(HttpStatusCode.OK, status));
+            }
+        }
+
+        [Fact]
         public async Task SignedInPageRefusesWithoutSignIn()
         {
             Assert.Equal(HttpStatusCode.Unauthorized, await Index(Site.Browser()));

@@ -19,6 +19,7 @@ namespace sign_load.Controllers
         {
             string username = Request.Form["username"].ToString();
             System.Web.HttpContext currentContext = System.Web.HttpContext.Current;
+            currentContext.Application.Lock();
             System.Collections.Hashtable onlineList = (System.Collections.Hashtable)currentContext.Application["Online"];
             if (onlineList != null)
             {
@@ -39,7 +40,6 @@ namespace sign_load.Controllers
                 onlineList = new System.Collections.Hashtable();
             }
             onlineList[Session.SessionID] = username;
-            currentContext.Application.Lock();
             currentContext.Application["Online"] = onlineList;
             currentContext.Application.UnLock();
             return Redirect("~/Default1/Index");

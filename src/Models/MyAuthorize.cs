@@ -12,6 +12,7 @@ namespace sign_load.Models
             System.Collections.Hashtable k = (System.Collections.Hashtable)httpContext.Application["Online"];
             if (k != null)
             {
+                httpContext.Application.Lock();
                 System.Collections.IDictionaryEnumerator myEnumerator = k.GetEnumerator();
                 string userId = string.Empty;
                 if (k.Count > 0)
@@ -25,7 +26,6 @@ namespace sign_load.Models
                                 if (myEnumerator.Value != null && "XXXXXX".Equals(myEnumerator.Value.ToString()))
                                 {
                                     k.Remove(httpContext.Session.SessionID);      //清除Session                                              
-                                    httpContext.Application.Lock();
                                     httpContext.Application["online"] = k;
                                     httpContext.Application.UnLock();
                                     httpContext.Response.Write("<script>alert('你的帐号在别处登录，你被强迫下线！');location.href='/Load';</script>");
@@ -35,11 +35,14 @@ namespace sign_load.Models
                         }
                         else
                         {
+                            httpContext.Application.UnLock();
                             return false;
                         }
                     }
+                    httpContext.Application.UnLock();
                     return true;
                 }
+                httpContext.Application.UnLock();
                 return false;
             }
             return false;
