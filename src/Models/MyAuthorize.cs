@@ -9,24 +9,24 @@ namespace sign_load.Models
     {
         protected override bool AuthorizeCore(System.Web.HttpContextBase httpContext)
         {
-            System.Collections.Hashtable k = (System.Collections.Hashtable)httpContext.Application["Online"];
-            if (k != null)
+            System.Collections.Hashtable onlineList = (System.Collections.Hashtable)httpContext.Application["Online"];
+            if (onlineList != null)
             {
                 httpContext.Application.Lock();
-                System.Collections.IDictionaryEnumerator myEnumerator = k.GetEnumerator();
+                System.Collections.IDictionaryEnumerator myEnumerator = onlineList.GetEnumerator();
                 string userId = string.Empty;
-                if (k.Count > 0)
+                if (onlineList.Count > 0)
                 {
                     while (myEnumerator.MoveNext())
                     {
-                        if (k.Contains(httpContext.Session.SessionID))
+                        if (onlineList.Contains(httpContext.Session.SessionID))
                         {
                             if (myEnumerator.Key != null && myEnumerator.Key.ToString().Equals(httpContext.Session.SessionID))
                             {
                                 if (myEnumerator.Value != null && "XXXXXX".Equals(myEnumerator.Value.ToString()))
                                 {
-                                    k.Remove(httpContext.Session.SessionID);      //清除Session                                              
-                                    httpContext.Application["online"] = k;
+                                    onlineList.Remove(httpContext.Session.SessionID);      //清除Session                                              
+                                    httpContext.Application["Online"] = onlineList;
                                     httpContext.Application.UnLock();
                                     httpContext.Response.Write("<script>alert('你的帐号在别处登录，你被强迫下线！');location.href='/Load';</script>");
                                     return false;
