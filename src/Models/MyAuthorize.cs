@@ -14,7 +14,6 @@ namespace sign_load.Models
             {
                 httpContext.Application.Lock();
                 System.Collections.IDictionaryEnumerator myEnumerator = onlineList.GetEnumerator();
-                string userId = string.Empty;
                 if (onlineList.Count > 0)
                 {
                     while (myEnumerator.MoveNext())
