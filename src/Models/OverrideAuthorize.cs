@@ -8,9 +8,9 @@ namespace sign_load.Models {
     {
         protected override bool AuthorizeCore(System.Web.HttpContextBase httpContext)
         {
-            string ss = GetRole(httpContext.User.Identity.Name);
+            string role = GetRole(httpContext.User.Identity.Name);
 
-            if (Roles.Contains(ss))
+            if (Roles.Contains(role))
                 return true;
             else
                 return base.AuthorizeCore(httpContext);
